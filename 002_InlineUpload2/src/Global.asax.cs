@@ -1,0 +1,61 @@
+namespace InlineUpload2
+{
+    using System;
+    using System.ComponentModel;
+    using System.Web;
+    using System.Web.SessionState;
+
+    /// <summary>
+    /// Application class for the site; every event handler is empty, so requests and sessions get
+    /// only the default ASP.NET handling.
+    /// </summary>
+    public class Global : System.Web.HttpApplication
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        public Global()
+        {
+            InitializeComponent();
+        }
+
+        protected void Application_Start(Object sender, EventArgs e)
+        {
+        }
+
+        protected void Session_Start(Object sender, EventArgs e)
+        {
+        }
+
+        protected void Application_BeginRequest(Object sender, EventArgs e)
+        {
+        }
+
+        protected void Application_EndRequest(Object sender, EventArgs e)
+        {
+        }
+
+        protected void Application_AuthenticateRequest(Object sender, EventArgs e)
+        {
+        }
+
+        protected void Application_Error(Object sender, EventArgs e)
+        {
+        }
+
+        protected void Session_End(Object sender, EventArgs e)
+        {
+        }
+
+        protected void Application_End(Object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Creates the container the designer expects; nothing is ever added to it.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+        }
+    }
+}
