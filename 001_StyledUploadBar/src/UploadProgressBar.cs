@@ -40,26 +40,26 @@ namespace StyledUploadBar
 				return;
 			}
 
-			string processed;
-			int percentage;
-			int total;
-			int bytesRead;
-			long preReceived;
-			long contentLength;
+			string processed = null;
+			int percentage = 0;
+			int total = 0;
+			int bytesRead = 0;
+			int preReceived = 0;
+			double contentLength = 0;
 
-			bool bAborted;
-			string[] uploadedFiles;
+			bool bAborted = false;
+			string[] uploadedFiles = null;
 
 			bool gotStatus = UploadDetails.GetStatus(
 				uniqueId, 
-				out processed,
-				out percentage,
-				out total,
-				out bytesRead,
-				out bAborted,
-				out uploadedFiles,
-				out preReceived,
-				out contentLength);
+				ref processed,
+				ref bytesRead,
+				ref total,
+				ref percentage,
+				ref bAborted,
+				ref uploadedFiles,
+				ref preReceived,
+				ref contentLength);
 
 			// With no status, zeros and "unknown" are shown and the page keeps reloading; polling
 			// ends only once the status reports aborted.

@@ -83,7 +83,7 @@ namespace LIT.UploadBar
         /// <param name="timeToCompletion">The seconds remaining until the upload will complete (or -1 if not known)</param>
         /// <param name="dataRate">The data rate at which the upload is taking place (or -1 if not known)</param>
         /// <returns></returns>
-        public static bool GetStatus(string uniqueId, out string sourceFileName, out int bytesRead, out int bytesTotal, out int percentage, out bool completed, out string[] fileList, out int timeToCompletion, out double dataRate)
+        public static bool GetStatus(string uniqueId, ref string sourceFileName, ref int bytesRead, ref int bytesTotal, ref int percentage, ref bool completed, ref string[] fileList, ref int timeToCompletion, ref double dataRate)
         {
             sourceFileName = null;
             fileList = null;
