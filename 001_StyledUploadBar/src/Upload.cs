@@ -57,6 +57,7 @@ namespace StyledUploadBar
 		/// </summary>
 		private void InitializeComponent()
 		{    
+			this.btnUpload.ServerClick += new System.EventHandler(this.btnUpload_ServerClick);
 			this.Load += new System.EventHandler(this.Page_Load);
 		}
 		#endregion
