@@ -1,0 +1,1 @@
+<%@ Application Inherits="InlineUpload2.Global" %>
