@@ -3,6 +3,7 @@
 # Usage: ./run.sh SITE PORT   e.g. ./run.sh 004_SimpleUploadBar 8084   (build first: dotnet build)
 # Runs in the foreground; Ctrl-C or SIGTERM stops both servers.
 set -e
+PATH=$PATH:/usr/sbin
 site=${1:?usage: ./run.sh SITE PORT}
 port=${2:?usage: ./run.sh SITE PORT}
 root=$(cd "$(dirname "$0")/$site/src" && pwd)
