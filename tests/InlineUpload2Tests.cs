@@ -17,9 +17,8 @@ namespace LIT.UploadBar.Tests
         [Fact]
         public void StatusSendsTheFiguresToThePageAndReloads()
         {
-            string id = Guid.NewGuid().ToString();
-            site.Upload("UploadFiles.aspx", id, Site.NewFile(1000), null, null, null);
-            string page = site.Get("UploadProgressBarTxn.aspx?UploadID=" + id);
+            string id;
+            string page = site.StatusAfterUpload("UploadFiles.aspx", 4, "UploadProgressBarTxn.aspx", out id);
             Assert.Contains("parent.DisplayPanel('panelProgress');", page);
             Assert.Contains("parent.UpdateProgressBar('" + Site.NotRegistered + "', '', '0', '00:00:01', 'unknown', '0B', '1B');", page);
             Assert.Contains("setTimeout(\"document.location.href = 'UploadProgressBarTxn.aspx?UploadID=" + id + "' + (toggleList ? '&ToggleList=true' : '');\",1000);", page);

@@ -17,9 +17,8 @@ namespace LIT.UploadBar.Tests
         [Fact]
         public void StatusShowsThePanelTheBarTheFiguresAndReloads()
         {
-            string id = Guid.NewGuid().ToString();
-            site.Upload("UploadSubmission.aspx", id, Site.NewFile(1000), null, null, null);
-            string page = site.Get("UploadProgressBar.aspx?UploadID=" + id);
+            string id;
+            string page = site.StatusAfterUpload("UploadSubmission.aspx", 4, "UploadProgressBar.aspx", out id);
             Assert.Contains("parent.showProgressPanel(true);", page);
             Assert.Contains("<span id=\"lblFileName\">&lt;" + Site.NotRegistered + "&gt;</span>", page);
             Assert.Contains("class=\"progressBarTable\"><tr><td align=\"center\" class=\"progressBarFillerCell\" width=\"100%\">0%</td>", page);

@@ -30,9 +30,8 @@ namespace LIT.UploadBar.Tests
         [Fact]
         public void StatusShowsTheModulesFiguresAndReloads()
         {
-            string id = Guid.NewGuid().ToString();
-            site.Upload("default.aspx", id, Site.NewFile(1000));
-            string page = site.Get("UploadProgressBar.aspx?UploadID=" + id);
+            string id;
+            string page = site.StatusAfterUpload("default.aspx", 1, "UploadProgressBar.aspx", out id);
             Assert.Contains("<span id=\"lblFileName\">" + Site.NotRegistered + "</span>", page);
             Assert.Contains("<span id=\"lblBytesRead\">0</span>", page);
             Assert.Contains("<span id=\"lblBytesTotal\">1</span>", page);

@@ -77,6 +77,16 @@ namespace LIT.UploadBar.Tests
             return response.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Posts a file in the first of the upload page's fields with a new id, then gets the status page for that id.</summary>
+        public string StatusAfterUpload(string uploadPage, int fields, string statusPage, out string id)
+        {
+            string[] files = new string[fields];
+            files[0] = NewFile(1000);
+            id = Guid.NewGuid().ToString();
+            Upload(uploadPage, id, files);
+            return Get(statusPage + "?UploadID=" + id);
+        }
+
         static void AddPart(MultipartFormDataContent content, string name, string fileName, object value)
         {
             HttpContent part = value is string ? (HttpContent)new StringContent((string)value) : new ByteArrayContent((byte[])value);

@@ -17,9 +17,8 @@ namespace LIT.UploadBar.Tests
         [Fact]
         public void StatusShowsTheNameTheBarAndTheBytesAndReloads()
         {
-            string id = Guid.NewGuid().ToString();
-            site.Upload("default.aspx", id, Site.NewFile(1000), null, null, null);
-            string page = site.Get("UploadProgressBar.aspx?UploadID=" + id);
+            string id;
+            string page = site.StatusAfterUpload("default.aspx", 4, "UploadProgressBar.aspx", out id);
             Assert.Contains("<span id=\"lblFileName\">&lt;" + Site.NotRegistered + "&gt;</span>", page);
             Assert.Contains("<table cellpadding=\"0\" cellspacing=\"0\" class=\"progressBarTable\"><tr><td align=\"center\" class=\"progressBarFillerCell\" width=\"100%\">0%</td>", page);
             Assert.Contains("<span id=\"lblBytesRead\">0B</span>", page);
