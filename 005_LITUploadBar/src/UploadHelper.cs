@@ -81,6 +81,8 @@ namespace LIT.UploadBar
             bool safeFileNames = UploadHelperUtils.GetConfig("safeFileNames", "optional", false);
 
             headerBytes = workerRequest.GetPreloadedEntityBody();
+            // With nothing preloaded, the whole body is read below
+            if (headerBytes == null) headerBytes = new byte[0];
             // The form data buffer grows with the bytes actually received rather than the declared length
             MemoryStream formData = new MemoryStream();
             totalFormBytesRead = headerBytes.Length;
@@ -151,7 +153,8 @@ namespace LIT.UploadBar
             string thisBlockString;
             try
             {
-                thisBlockString = Request.ContentEncoding.GetString(header);
+                // One char a byte, so that a place in the string is the same place in the bytes
+                thisBlockString = System.Text.Encoding.GetEncoding(28591).GetString(header);
             }
             catch
             {
@@ -188,8 +191,9 @@ namespace LIT.UploadBar
                     if (endSearch == -1) break;
                     if (startSearch != endSearch)
                     {
-                        fileName = searchString.Substring(startSearch, endSearch - startSearch);
-                        if (safeFileNames) ReplaceFileName(fileName, startSearch - lastBlockString.Length, Request, ref header, ref oldHeader);
+                        string rawFileName = searchString.Substring(startSearch, endSearch - startSearch);
+                        fileName = Request.ContentEncoding.GetString(System.Text.Encoding.GetEncoding(28591).GetBytes(rawFileName));
+                        if (safeFileNames) ReplaceFileName(rawFileName, startSearch - lastBlockString.Length, Request, ref header, ref oldHeader);
                         // Add this filename to our list
                         string[] newFileList = new string[fileList.Length + 1];
                         Array.Copy(fileList, 0, newFileList, 0, fileList.Length);
@@ -230,12 +234,15 @@ namespace LIT.UploadBar
                     workerRequestType.GetField("_contentTotalLength", bindingFlags).SetValue(workerRequest, uploadedFormData.Length);
                     workerRequestType.GetField("_preloadedContent", bindingFlags).SetValue(workerRequest, uploadedFormData);
                     workerRequestType.GetField("_preloadedContentRead", bindingFlags).SetValue(workerRequest, 1);
+                    return;
                 }
                 catch (Exception exception)
                 {
                     exception = exception;
                 }
             }
+            // Any other worker request takes the body back through the request, or fails the request
+            HttpContext.Current.Request.InsertEntityBody(uploadedFormData, 0, uploadedFormData.Length);
         }
 
         private void UpdateProgress(string uniqueId, string fileName, int bytesRead, int bytesTotal, string[] fileList, int timeToCompletion, double dataRate)
@@ -252,7 +259,7 @@ namespace LIT.UploadBar
         private void ReplaceFileName(string fileName, int offset, HttpRequest Request, ref byte[] header, ref byte[] oldHeader)
         {
             string fileNameSafe = UploadHelperUtils.MakeSafeFileName(fileName);
-            byte[] fileNameSafeBytes = Request.ContentEncoding.GetBytes(fileNameSafe);
+            byte[] fileNameSafeBytes = System.Text.Encoding.GetEncoding(28591).GetBytes(fileNameSafe);
             for (int i = 0; i < fileNameSafeBytes.Length; i++)
             {
                 int location = offset + i;
