@@ -20,7 +20,7 @@ namespace LIT.UploadBar.Tests
             string id;
             string page = site.StatusAfterUpload("UploadFiles.aspx", 4, "UploadProgressBarTxn.aspx", out id);
             Assert.Contains("parent.DisplayPanel('panelProgress');", page);
-            Assert.Contains("parent.UpdateProgressBar('" + Site.NotRegistered + "', '', '0', '00:00:01', 'unknown', '0B', '1B');", page);
+            Assert.Contains("parent.UpdateProgressBar('" + Site.NotRegistered + "', '', '0', 'unknown', 'unknown', '0B', '1B');", page);
             Assert.Contains("setTimeout(\"document.location.href = 'UploadProgressBarTxn.aspx?UploadID=" + id + "' + (toggleList ? '&ToggleList=true' : '');\",1000);", page);
         }
 

@@ -23,7 +23,7 @@ namespace LIT.UploadBar.Tests
             Assert.Contains("<span id=\"lblFileName\">&lt;" + Site.NotRegistered + "&gt;</span>", page);
             Assert.Contains("class=\"progressBarTable\"><tr><td align=\"center\" class=\"progressBarFillerCell\" width=\"100%\">0%</td>", page);
             Assert.Contains("<span id=\"lblBytesRead\">0B</span> of <span id=\"lblBytesTotal\">1B</span>", page);
-            Assert.Contains("<span id=\"lblDataRate\">unknown</span>/s, <span id=\"lblTimeRemaining\">00:00:01</span>", page);
+            Assert.Contains("<span id=\"lblDataRate\">unknown</span>/s, <span id=\"lblTimeRemaining\">unknown</span>", page);
             Assert.Contains("setTimeout(\"document.location.href = 'UploadProgressBar.aspx?UploadID=" + id + "' + (toggleList ? '&ToggleList=true' : '');\",1000);", page);
         }
 

@@ -93,8 +93,8 @@ namespace LIT.UploadBar
             completed = false;
             UploadData currentUploadData;
 
-            if (allUploads[uniqueId] != null) currentUploadData = (UploadData)allUploads[uniqueId];
-            else return false;
+            currentUploadData = (UploadData)allUploads[uniqueId];
+            if (currentUploadData == null) return false;
 
             if (!currentUploadData.mutex.WaitOne(5000, false)) return false;
             sourceFileName = currentUploadData.sourceFileName;
@@ -103,7 +103,7 @@ namespace LIT.UploadBar
             percentage = currentUploadData.percentage;
             fileList = currentUploadData.filesUploadedToDate;
             completed = currentUploadData.completed;
-            timeToCompletion = currentUploadData.timeToCompletion + 2;
+            timeToCompletion = currentUploadData.timeToCompletion;
             dataRate = currentUploadData.dataRate;
             currentUploadData.mutex.ReleaseMutex();
             return true;
@@ -124,13 +124,9 @@ namespace LIT.UploadBar
         /// <returns></returns>
         internal static bool SetStatus(string uniqueId, string sourceFileName, int bytesRead, int bytesTotal, int percentage, bool completed, string[] fileList, int timeToCompletion, double dataRate)
         {
-            UploadData currentUploadData = null;
+            UploadData currentUploadData = (UploadData)allUploads[uniqueId];
             bool newUpload = false;
-            if (allUploads[uniqueId] != null)
-            {
-                currentUploadData = (UploadData)allUploads[uniqueId];
-            }
-            else
+            if (currentUploadData == null)
             {
                 currentUploadData = new UploadData();
                 currentUploadData.mutex = new Mutex();
