@@ -23,7 +23,8 @@ namespace LIT.UploadBar.Tests
         public void UploadWithTheFieldEmptySavesNothingAndShowsNoException()
         {
             string response = site.Upload("default.aspx", Guid.NewGuid().ToString(), (string)null);
-            Assert.Contains("File uploaded: <br>Saved file into the", response);
+            Assert.Contains("File uploaded: ", response);
+            Assert.DoesNotContain("Saved file", response);
             Assert.DoesNotContain("Exception", response);
         }
 

@@ -118,7 +118,9 @@ namespace StyledUploadBar
 				if(file4.PostedFile.FileName != "")
 					file4.PostedFile.SaveAs(savePath4);
 
-				txtResults.Text += "\r\nSaved file(s) into the " + dirName + " directory";
+				// Reported only when a field held a file.
+				if(file1.PostedFile.FileName + file2.PostedFile.FileName + file3.PostedFile.FileName + file4.PostedFile.FileName != "")
+					txtResults.Text += "\r\nSaved file(s) into the " + dirName + " directory";
 			}
 			catch(Exception ex)
 			{

@@ -109,8 +109,9 @@ namespace InlineUpload2
                     file4.PostedFile.SaveAs(fileName4);
 
                 // Reached only when every SaveAs succeeded; a failure partway leaves the earlier
-                // files on disk and skips the later ones.
-                txtResults.Text += "\r\nSaved file(s) into the " + dirPart + " directory";
+                // files on disk and skips the later ones. Reported only when a field held a file.
+                if (file1.PostedFile.FileName + file2.PostedFile.FileName + file3.PostedFile.FileName + file4.PostedFile.FileName != "")
+                    txtResults.Text += "\r\nSaved file(s) into the " + dirPart + " directory";
 
             }
             catch (Exception ex)

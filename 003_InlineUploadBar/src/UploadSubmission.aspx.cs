@@ -99,7 +99,9 @@ namespace InlineUploadBar
 				if (file4.PostedFile.FileName != "")
 					file4.PostedFile.SaveAs (file4Path);
 
-				txtResults.Text +=  "\r\nSaved file(s) into the " + path + " directory";
+				// Reported only when a field held a file.
+				if (file1.PostedFile.FileName + file2.PostedFile.FileName + file3.PostedFile.FileName + file4.PostedFile.FileName != "")
+					txtResults.Text +=  "\r\nSaved file(s) into the " + path + " directory";
 			}
 			catch (Exception exc)
 			{

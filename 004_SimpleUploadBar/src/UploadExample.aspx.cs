@@ -98,11 +98,12 @@ namespace SimpleUploadBar
 
 			try
 			{
-				// An empty name means no file was chosen, so nothing is saved.
+				// An empty name means no file was chosen, so nothing is saved or reported saved.
 				if (this.file1.PostedFile.FileName != "")
+				{
 					this.file1.PostedFile.SaveAs(filename);
-
-				this.Response.Write("<br>Saved file into the " + destinationFolder + " directory");
+					this.Response.Write("<br>Saved file into the " + destinationFolder + " directory");
+				}
 			}
 			catch (Exception ex)
 			{
