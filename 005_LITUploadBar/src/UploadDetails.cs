@@ -46,14 +46,14 @@ namespace LIT.UploadBar
         /// </summary>
         public static void ClearOldUploadDetails()
         {
-            int ticksToExpiry = UploadHelperUtils.GetConfig("statusLifeHours", "optional", 24);
+            int hoursToExpiry = UploadHelperUtils.GetConfig("statusLifeHours", "optional", 24);
 
             // First, see if we need to clear old status data
             if (!allUploadsMutex.WaitOne(5000, false)) return;
             Hashtable removeUploads = new Hashtable();
             foreach (UploadData thisUpload in allUploads.Values)
             {
-                if (thisUpload.lastUpdate.CompareTo(DateTime.Now.AddHours(-ticksToExpiry)) < 0) removeUploads.Add(thisUpload.uploadId, thisUpload.uploadId);
+                if (thisUpload.lastUpdate.CompareTo(DateTime.Now.AddHours(-hoursToExpiry)) < 0) removeUploads.Add(thisUpload.uploadId, thisUpload.uploadId);
             }
             foreach (string removeItem in removeUploads.Values) allUploads.Remove(removeItem);
             allUploadsMutex.ReleaseMutex();

@@ -50,9 +50,8 @@ namespace LIT.UploadBar
             byte[] headerBytesOld = null;
             byte[] formDataBytes = null;
             int totalFormBytesRead = 0;
-            int firstBytesRead = 0;
-            string readForFirstBlock = "";
-            int foundAfterLocation = 0;
+            string lastBlockString = "";
+            int lastFindLocation = 0;
             string[] fileList = new string[0];
             // The name of the uploaded file
             string fileName = null;
@@ -86,15 +85,15 @@ namespace LIT.UploadBar
             // The form data buffer grows with the bytes actually received rather than the declared length
             MemoryStream formData = new MemoryStream();
             totalFormBytesRead = headerBytes.Length;
-            UpdateFileName(ref headerBytes, ref headerBytesOld, Request, safeFileNames, ref fileName, ref readForFirstBlock, ref foundAfterLocation, ref fileList);
+            UpdateFileName(ref headerBytes, ref headerBytesOld, Request, safeFileNames, ref fileName, ref lastBlockString, ref lastFindLocation, ref fileList);
             UpdateProgress(uniqueId, fileName, totalFormBytesRead, contentLength, fileList, timeToCompletion, dataRate);
 
             // Set up our speed/time calculation holders
             UploadStats[] stats;
             InitialiseTimeSamples(chunkSize, sampleSize, out stats);
             // Setup the counting and timing variables
-            int toTruncate = 0;
-            int transferedNow = 0;
+            int sampleLocation = 0;
+            int bytesTransferredInThisPeriod = 0;
             System.DateTime oldTime = DateTime.Now;
 
             // Read the rest of the data
@@ -123,11 +122,10 @@ namespace LIT.UploadBar
                 totalFormBytesRead += headerBytes.Length;
 
                 // Update the figures
-                UpdateFileName(ref headerBytes, ref headerBytesOld, Request, safeFileNames, ref fileName, ref readForFirstBlock, ref foundAfterLocation, ref fileList);
+                UpdateFileName(ref headerBytes, ref headerBytesOld, Request, safeFileNames, ref fileName, ref lastBlockString, ref lastFindLocation, ref fileList);
                 formData.Write(headerBytesOld, 0, headerBytesOld.Length);
-                firstBytesRead += headerBytesOld.Length;
-                transferedNow += headerBytes.Length;
-                UpdateEstimates(ref oldTime, ref transferedNow, ref stats, chunkSize, contentLength - totalFormBytesRead, ref toTruncate, ref timeToCompletion, ref dataRate);
+                bytesTransferredInThisPeriod += headerBytes.Length;
+                UpdateEstimates(ref oldTime, ref bytesTransferredInThisPeriod, ref stats, chunkSize, contentLength - totalFormBytesRead, ref sampleLocation, ref timeToCompletion, ref dataRate);
                 UpdateProgress(uniqueId, fileName, totalFormBytesRead, contentLength, fileList, timeToCompletion, dataRate);
             }
 
@@ -215,9 +213,8 @@ namespace LIT.UploadBar
             {
                 return (HttpWorkerRequest)applicationType.GetProperty("WorkerRequest", bindingFlags).GetValue(application.Context, null);
             }
-            catch (Exception exception)
+            catch
             {
-                exception = exception;
             }
             return null;
         }
@@ -236,9 +233,8 @@ namespace LIT.UploadBar
                     workerRequestType.GetField("_preloadedContentRead", bindingFlags).SetValue(workerRequest, 1);
                     return;
                 }
-                catch (Exception exception)
+                catch
                 {
-                    exception = exception;
                 }
             }
             // Any other worker request takes the body back through the request, or fails the request
@@ -249,7 +245,7 @@ namespace LIT.UploadBar
         {
             HttpApplicationState Application = HttpContext.Current.ApplicationInstance.Application;
             if (Application == null) return;
-            int thisPercentage = (int)(100 * ((double)bytesRead / (double)bytesTotal));
+            int thisPercentage = (int)(100 * ((double)bytesRead / bytesTotal));
             if (thisPercentage < 0) thisPercentage = 0;
             if (thisPercentage > 100) thisPercentage = 100;
             bool completed = (bytesRead == bytesTotal);
@@ -317,7 +313,7 @@ namespace LIT.UploadBar
             if (thisTimeTotal > 0.0001)
             {
                 recentDataRate = InsertValue(ref stats, thisTimeTotal, bytesTransferredInThisPeriod, ref location);
-                bytesTransferredInThisPeriod = 0; // Reset the bytes Truncate the truncated bytes read
+                bytesTransferredInThisPeriod = 0; // Reset the bytes read in this period
                 oldTime = DateTime.Now;
             }
 

@@ -59,7 +59,7 @@ namespace LIT.UploadBar
             string result = input.ToString();
             // Nothing to do if it's only 3 digits or less
             if (result.Length <= 3) return result;
-            int firstGroupLength = Decimal.ToInt32(Decimal.Remainder(result.Length, 3));
+            int firstGroupLength = result.Length % 3;
             string firstGroup = result.Substring(0, firstGroupLength);
             for (int i = firstGroupLength; i < result.Length; i += 3)
             {
