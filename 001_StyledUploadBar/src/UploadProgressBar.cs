@@ -40,29 +40,29 @@ namespace StyledUploadBar
 				return;
 			}
 
-			string processed = null;
+			string fileName = null;
 			int percentage = 0;
 			int total = 0;
 			int bytesRead = 0;
-			int preReceived = 0;
-			double contentLength = 0;
+			int timeToCompletion = 0;
+			double dataRate = 0;
 
-			bool bAborted = false;
+			bool completed = false;
 			string[] uploadedFiles = null;
 
 			bool gotStatus = UploadDetails.GetStatus(
 				uniqueId, 
-				ref processed,
+				ref fileName,
 				ref bytesRead,
 				ref total,
 				ref percentage,
-				ref bAborted,
+				ref completed,
 				ref uploadedFiles,
-				ref preReceived,
-				ref contentLength);
+				ref timeToCompletion,
+				ref dataRate);
 
 			// With no status, zeros and "unknown" are shown and the page keeps reloading; polling
-			// ends only once the status reports aborted.
+			// ends only once the status reports completed.
 			if(gotStatus == false)
 			{
 				// We couldn't get upload status - maybe the upload hasn't started
@@ -73,11 +73,11 @@ namespace StyledUploadBar
 				bytesRead = 0;
 				total = 0;
 				percentage = 0;
-				processed = "unknown";
+				fileName = "unknown";
 			}
 
 			// If both files are uploaded (or - upload aborted), close the progress bar window
-			if(bAborted == true)
+			if(completed == true)
 			{
 				// Clear progress and close the window
 				UploadDetails.ClearProgress(uniqueId);
@@ -121,7 +121,7 @@ namespace StyledUploadBar
 				}
 
 				// Display current file
-				lblFileName.Text = "&lt;" + HttpUtility.HtmlEncode(processed) + "&gt;";
+				lblFileName.Text = "&lt;" + HttpUtility.HtmlEncode(fileName) + "&gt;";
 
 				// Schedule reload of this web page in one second
 				ScheduleReload(uniqueId, 1);

@@ -38,54 +38,54 @@ namespace InlineUpload2
 				isNew = true;
 
 			string clientName = "";
-			string fileStatus = "";
-			string timeElapsed = "";
+			string dataRate = "";
+			string timeRemaining = "";
 			string[] clientFiles = new string[2]{"", ""};
-			int fileSubscript = 0;
+			int percentage = 0;
 			int bytesRead = 0;
 			int bytesTotal = 0;
-			int secondsElapsed = 0;
-			double kbPerSecond = 0;
+			int secondsRemaining = 0;
+			double bytesPerSecond = 0;
 
 			// Use the progress information to prepare a string that will be used in the client-side JavaScript to update
 			// the progress bar
-			string fileSubscriptString = "";
+			string percentageString = "";
 			string bytesReadString = "";
 			string bytesTotalString = "";
 
 			// Ping the server to get the progress of the upload
-			if (!isNew && !LIT.UploadBar.UploadDetails.GetStatus(uniqueId, ref clientName, ref bytesRead, ref bytesTotal, ref fileSubscript, ref isNew, ref clientFiles, ref secondsElapsed, ref kbPerSecond))
+			if (!isNew && !LIT.UploadBar.UploadDetails.GetStatus(uniqueId, ref clientName, ref bytesRead, ref bytesTotal, ref percentage, ref isNew, ref clientFiles, ref secondsRemaining, ref bytesPerSecond))
 			{
 				// This means an upload bar was never initialized
-				fileSubscriptString = "0";
+				percentageString = "0";
 				bytesReadString = "0";
 				bytesTotalString = "0";
 				
 				// Placeholders shown when GetStatus finds no upload for this ID.
 				clientName = "No file detected";
-				timeElapsed = "unknown";
-				fileStatus = "unknown";
+				timeRemaining = "unknown";
+				dataRate = "unknown";
 			}
 			else
 			{
 				// Means there WAS an upload bar (which is normal behavior)
-				fileSubscriptString = fileSubscript.ToString();
+				percentageString = percentage.ToString();
 				// Also reached when isNew was true, where GetStatus is not called and the counts
 				// stay at zero.
 				bytesReadString = bytesRead.ToString();
 				bytesTotalString = bytesTotal.ToString();
                 
 				// The cast drops the fraction, so 12.9 is formatted as 12.
-				if (kbPerSecond > 0)
-					fileStatus = LIT.UploadBar.UploadHelperUtils.FormatBytes((long)kbPerSecond);
+				if (bytesPerSecond > 0)
+					dataRate = LIT.UploadBar.UploadHelperUtils.FormatBytes((long)bytesPerSecond);
 				else
-					fileStatus = "unknown";
+					dataRate = "unknown";
 
 				// TimeSpan formats seconds as h:mm:ss, so 90 seconds shows as 00:01:30.
-				if (secondsElapsed >= 0)
-					timeElapsed = new TimeSpan(0,0,secondsElapsed).ToString();
+				if (secondsRemaining >= 0)
+					timeRemaining = new TimeSpan(0,0,secondsRemaining).ToString();
 				else
-					timeElapsed = "unknown";					
+					timeRemaining = "unknown";					
 			}
 		 
 			// Create the JavaScript to execute on the client side
@@ -113,9 +113,9 @@ namespace InlineUpload2
 				javascriptStr += "parent.UpdateProgressBar('" +                    
 					JsEncode(clientName) + "', '" +
 					ShowFileList(clientFiles) + "', '" +
-					fileSubscriptString + "', '" +
-					timeElapsed + "', '" +
-					fileStatus + "', '" +
+					percentageString + "', '" +
+					timeRemaining + "', '" +
+					dataRate + "', '" +
 					LIT.UploadBar.UploadHelperUtils.FormatBytes(Int64.Parse(bytesReadString)) + "', '" +
 					LIT.UploadBar.UploadHelperUtils.FormatBytes(Int64.Parse(bytesTotalString)) + "');\r\n";
 

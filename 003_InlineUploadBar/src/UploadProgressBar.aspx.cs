@@ -33,7 +33,7 @@ namespace InlineUploadBar
 			// is scheduled.
 			if (null != Request.QueryString["UploadID"]) 
 			{
-				uploadID = (string)Request.QueryString["UploadID"];
+				uploadID = Request.QueryString["UploadID"];
 			}
 			else
 			{
@@ -149,15 +149,15 @@ namespace InlineUploadBar
 
 		private void ShowWindow()
 		{
-			string strCloseJS="";			
+			string strShowJS="";			
 
-			strCloseJS+="<script language=\"javascript\">\r\n";
-			strCloseJS+="<!--\r\n";
-			strCloseJS+="parent.showProgressPanel(true);\r\n";	
-			strCloseJS+="//-->\r\n";
-			strCloseJS+="</script>\r\n";
+			strShowJS+="<script language=\"javascript\">\r\n";
+			strShowJS+="<!--\r\n";
+			strShowJS+="parent.showProgressPanel(true);\r\n";	
+			strShowJS+="//-->\r\n";
+			strShowJS+="</script>\r\n";
 
-			RegisterClientScriptBlock("show", strCloseJS);
+			RegisterClientScriptBlock("show", strShowJS);
 		}	
 
 		private void ScheduleReload(string uniqueId, int reloadSeconds)

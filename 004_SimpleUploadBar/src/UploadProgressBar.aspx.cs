@@ -34,25 +34,25 @@ namespace SimpleUploadBar
 			}
 
 			// Read the progress from the upload detail table
-			string fieldName = null;
+			string fileName = null;
 			// Zero and null are the defaults left in place if GetStatus does not fill a value.
-			int bytesRead = 0, bytesTotal = 0, percentage = 0, numFiles = 0;
-			double speedKbSec = 0;
+			int bytesRead = 0, bytesTotal = 0, percentage = 0, timeToCompletion = 0;
+			double dataRate = 0;
 			bool complete = false;
-			string[] errorMessages = null;
+			string[] fileList = null;
 			LIT.UploadBar.UploadDetails.GetStatus(uniqueId,
-													ref fieldName,
+													ref fileName,
 													ref bytesRead,
 													ref bytesTotal, 
 													ref percentage,
 													ref complete, 
-													ref errorMessages,
-													ref numFiles,
-													ref speedKbSec);
+													ref fileList,
+													ref timeToCompletion,
+													ref dataRate);
 
-			// The label shows "unknown" rather than an empty field name.
-			if (fieldName == null)
-				fieldName = "unknown";
+			// The label shows "unknown" rather than an empty file name.
+			if (fileName == null)
+				fileName = "unknown";
 
 			// Check if the upload has been finished
 			if (complete)
@@ -71,9 +71,9 @@ namespace SimpleUploadBar
 				// for the next reading
 				lblBytesRead.Text = bytesRead.ToString();
 				lblBytesTotal.Text = bytesTotal.ToString();
-				// The field name comes from the upload request, so it is HTML-encoded before being
+				// The file name comes from the upload request, so it is HTML-encoded before being
 				// shown.
-				lblFileName.Text = HttpUtility.HtmlEncode(fieldName);
+				lblFileName.Text = HttpUtility.HtmlEncode(fileName);
 				lblPercentage.Text = percentage.ToString();
 				// No reload is scheduled on the complete path, so polling ends once the window
 				// closes.
